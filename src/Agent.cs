@@ -259,7 +259,7 @@ namespace LD31
             if (moves.Count == 0)
             {
                 processing = false;
-                isWalking = false;
+                IsWalking = false;
             }
         }
 

@@ -66,10 +66,9 @@ namespace LD31
         
         public static void Play(string name, float pitch = 0.0f)
         {
-            // A fresh instance per call lets the same effect overlap itself.
-            SoundEffectInstance sound = SoundManager.Get(name).CreateInstance();
-            sound.Pitch = pitch;
-            sound.Play();
+            // Fire and forget: the framework keeps and releases an instance per call, so the same
+            // effect can overlap itself.
+            SoundManager.Get(name).Play(1.0f, pitch, 0.0f);
         }
     }
 }

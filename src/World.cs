@@ -468,7 +468,6 @@ namespace LD31
 
                                 procs[i].justBombed = true;
                                 procs[i].dir = dir;
-                                procs[i].prefer = 0;
                             }
                         }
                     }

@@ -188,6 +188,31 @@ namespace LD31.Tests
             Assert.Equal(1, agents[2].bombsPlaced);
             Assert.True(Blocked(bombTile.X, bombTile.Y));
             Assert.True(agents[2].ProcessingMoves);
+
+            // In the open: plan and bomb, go back and hide, wander three steps, plan, bomb again.
+            for (int x = 1; x < World.SIZE - 1; x++)
+            {
+                for (int y = 1; y < World.SIZE - 1; y++)
+                {
+                    Clear(x, y);
+                }
+            }
+            agents[2] = null;
+            agents[3] = NewAgent(12 * 32, 12 * 32);
+            agents[3].maxBombs = 2;
+            int calls = 0;
+            while (agents[3].bombsPlaced < 2 && calls < 20)
+            {
+                Dimension2D at = agents[3].GetWorldPos();
+                world.DoAi(ref agents, ref w);
+                calls++;
+                Clear(at.X, at.Y);
+                while (agents[3].ProcessingMoves)
+                {
+                    agents[3].Update(2300.0f, ref w);
+                }
+            }
+            Assert.Equal(8, calls);
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace LD31
                     dir.Y = moves[0].Y - currPos.Y;
                     currPos.X += dir.X;
                     currPos.Y += dir.Y;
-                    pos = new Vector2(currPos.X, currPos.Y) * 32.0f;
+                    pos = new Vector2(currPos.X, currPos.Y) * World.BLOCK_SIZE;
                     walkTime = 0.0f;
                     addWalkTime = 0.0f;
                     removeLastMove();
@@ -189,25 +189,25 @@ namespace LD31
                     {
                         // Moving right tests the leading edge, 32 px ahead of the left-edge
                         // position.
-                        float newPosX = pos.X + movement.X + (dir.X > 0 ? 32 : 0);
+                        float newPosX = pos.X + movement.X + (dir.X > 0 ? World.BLOCK_SIZE : 0);
                         Vector2 testPos = new Vector2(newPosX, pos.Y);
                         Dimension2D currPos = World.ConvertToWorld(testPos);
                         if (world.CanWalkHere(currPos))
                         {
                             // When at most 5 px off the row the agent snaps into it, so narrow
                             // gaps can be entered without exact alignment.
-                            int mod = (int)pos.Y % 32;
+                            int mod = (int)pos.Y % World.BLOCK_SIZE;
                             if (mod != 0)
                             {
                                 if (mod <= 5)
                                 {
                                     mod = 0;
-                                    pos.Y = GetWorldPos().Y * 32;
+                                    pos.Y = GetWorldPos().Y * World.BLOCK_SIZE;
                                 }
                             }
                             // If still off-row, the tile below the leading edge must also be
                             // walkable, since the sprite spans two rows.
-                            if (mod == 0 || world.CanWalkHere(World.ConvertToWorld(new Vector2(newPosX, pos.Y + 32.0f))))
+                            if (mod == 0 || world.CanWalkHere(World.ConvertToWorld(new Vector2(newPosX, pos.Y + World.BLOCK_SIZE))))
                             {
                                 pos.X += movement.X;
                             }
@@ -217,27 +217,27 @@ namespace LD31
                             Dimension2D myPos = World.ConvertToWorld(pos);
                             // Blocked: align to the agent's own column, or to the column just
                             // before the blocking tile.
-                            pos.X = myPos.X == currPos.X ? myPos.X * 32 : (currPos.X + (dir.X < 0 ? 1 : -1)) * 32;
+                            pos.X = myPos.X == currPos.X ? myPos.X * World.BLOCK_SIZE : (currPos.X + (dir.X < 0 ? 1 : -1)) * World.BLOCK_SIZE;
                         }
                     }
                     if (dir.Y != 0)
                     {
-                        float newPosY = pos.Y + movement.Y + (dir.Y > 0 ? 32 : 0);
+                        float newPosY = pos.Y + movement.Y + (dir.Y > 0 ? World.BLOCK_SIZE : 0);
                         Vector2 testPos = new Vector2(pos.X, newPosY);
                         Dimension2D currPos = World.ConvertToWorld(testPos);
                         if (world.CanWalkHere(currPos))
                         {
                             // Same alignment rule as horizontal movement, with the axes swapped.
-                            int mod = (int)pos.X % 32;
+                            int mod = (int)pos.X % World.BLOCK_SIZE;
                             if (mod != 0)
                             {
                                 if (mod <= 5)
                                 {
                                     mod = 0;
-                                    pos.X = GetWorldPos().X * 32;
+                                    pos.X = GetWorldPos().X * World.BLOCK_SIZE;
                                 }
                             }
-                            if (mod == 0 || world.CanWalkHere(World.ConvertToWorld(new Vector2(pos.X + 32.0f, newPosY))))
+                            if (mod == 0 || world.CanWalkHere(World.ConvertToWorld(new Vector2(pos.X + World.BLOCK_SIZE, newPosY))))
                             {
                                 pos.Y += movement.Y;
                             }
@@ -245,7 +245,7 @@ namespace LD31
                         else
                         {
                             Dimension2D myPos = World.ConvertToWorld(pos);
-                            pos.Y = myPos.Y == currPos.Y ? myPos.Y * 32 : (currPos.Y + (dir.Y < 0 ? 1 : -1)) * 32;
+                            pos.Y = myPos.Y == currPos.Y ? myPos.Y * World.BLOCK_SIZE : (currPos.Y + (dir.Y < 0 ? 1 : -1)) * World.BLOCK_SIZE;
                         }
                     }
                 }
@@ -276,7 +276,7 @@ namespace LD31
                 // tile on each axis.
                 Dimension2D right = new Dimension2D(currPos.X + 1, currPos.Y + 1);
                 Dimension2D resultPos = new Dimension2D(0, 0);
-                if (difference(currPos.X * 32, pos.X) < difference(right.X * 32, pos.X))
+                if (difference(currPos.X * World.BLOCK_SIZE, pos.X) < difference(right.X * World.BLOCK_SIZE, pos.X))
                 {
                     resultPos.X = currPos.X;
                 }
@@ -284,7 +284,7 @@ namespace LD31
                 {
                     resultPos.X = right.X;
                 }
-                if (difference(currPos.Y * 32, pos.Y) < difference(right.Y * 32, pos.Y))
+                if (difference(currPos.Y * World.BLOCK_SIZE, pos.Y) < difference(right.Y * World.BLOCK_SIZE, pos.Y))
                 {
                     resultPos.Y = currPos.Y;
                 }
@@ -293,7 +293,7 @@ namespace LD31
                     resultPos.Y = right.Y;
                 }
 
-                world.Set(resultPos, new Bomb(new Vector2(resultPos.X * 32, resultPos.Y * 32), index));
+                world.Set(resultPos, new Bomb(new Vector2(resultPos.X * World.BLOCK_SIZE, resultPos.Y * World.BLOCK_SIZE), index));
                 bombsPlaced++;
                 return true;
             }

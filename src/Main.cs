@@ -32,10 +32,10 @@ namespace LD31
             Texture2D enemy = Content.Load<Texture2D>("tex/enemy");
             agents = new Agent[]
             {
-                new Agent(player, new Vector2(1, 1) * 32.0f),
-                new Agent(enemy, new Vector2(22, 1) * 32.0f),
-                new Agent(enemy, new Vector2(1, 22) * 32.0f),
-                new Agent(enemy, new Vector2(22, 22) * 32.0f)
+                new Agent(player, new Vector2(1, 1) * World.BLOCK_SIZE),
+                new Agent(enemy, new Vector2(22, 1) * World.BLOCK_SIZE),
+                new Agent(enemy, new Vector2(1, 22) * World.BLOCK_SIZE),
+                new Agent(enemy, new Vector2(22, 22) * World.BLOCK_SIZE)
             };
         }
 

@@ -71,7 +71,7 @@ namespace LD31
         /// </summary>
         public static Dimension2D ConvertToWorld(Vector2 pos)
         {
-            return new Dimension2D((int)(pos.X / (float)32), (int)(pos.Y / (float)32));
+            return new Dimension2D((int)(pos.X / BLOCK_SIZE), (int)(pos.Y / BLOCK_SIZE));
         }
 
         public void Hurt(Dimension2D pos, float dmg)
@@ -108,7 +108,7 @@ namespace LD31
             {
                 for (byte j = 0; j < SIZE; j++)
                 {
-                    blocks[i, j] = new Tile(0, new Vector2(i * (float)32, j * (float)32), false); //Starting zero for grass
+                    blocks[i, j] = new Tile(0, new Vector2(i * BLOCK_SIZE, j * BLOCK_SIZE), false); //Starting zero for grass
                 }
             }
 
@@ -177,7 +177,7 @@ namespace LD31
 
         private void CreateItem(Dimension2D pos)
         {
-            Item item = new Item(new Vector2(pos.X * (float)32, pos.Y * (float)32));
+            Item item = new Item(new Vector2(pos.X * BLOCK_SIZE, pos.Y * BLOCK_SIZE));
             // Items spawn a neighbour after 10 to 16 seconds.
             item.requiredTime = ran.Next(1000, 1600) * 10;
             // Next(0, 5) covers the five effects handled in Update.
@@ -201,7 +201,7 @@ namespace LD31
                     if (blocks[current.X, current.Y].canBeDestroyed)
                     {
                         blocks[current.X, current.Y].Reset();
-                        result.Add(new FireParticle(new Vector2(pos.X + i * 32, pos.Y)));
+                        result.Add(new FireParticle(new Vector2(pos.X + i * BLOCK_SIZE, pos.Y)));
                     }
                     else
                     {
@@ -210,7 +210,7 @@ namespace LD31
                     break;
                 }
 
-                result.Add(new FireParticle(new Vector2(pos.X + i * 32, pos.Y)));
+                result.Add(new FireParticle(new Vector2(pos.X + i * BLOCK_SIZE, pos.Y)));
             }
             for (i = 1; i < Bomb.Radius; i++)
             {
@@ -220,7 +220,7 @@ namespace LD31
                     if (blocks[current.X, current.Y].canBeDestroyed)
                     {
                         blocks[current.X, current.Y].Reset();
-                        result.Add(new FireParticle(new Vector2(pos.X, pos.Y + i * 32)));
+                        result.Add(new FireParticle(new Vector2(pos.X, pos.Y + i * BLOCK_SIZE)));
                     }
                     else
                     {
@@ -228,7 +228,7 @@ namespace LD31
                     }
                     break;
                 }
-                result.Add(new FireParticle(new Vector2(pos.X, pos.Y + i * 32)));
+                result.Add(new FireParticle(new Vector2(pos.X, pos.Y + i * BLOCK_SIZE)));
             }
             for (i = 1; i < Bomb.Radius; i++)
             {
@@ -238,7 +238,7 @@ namespace LD31
                     if (blocks[current.X, current.Y].canBeDestroyed)
                     {
                         blocks[current.X, current.Y].Reset();
-                        result.Add(new FireParticle(new Vector2(pos.X - i * 32, pos.Y)));
+                        result.Add(new FireParticle(new Vector2(pos.X - i * BLOCK_SIZE, pos.Y)));
                     }
                     else
                     {
@@ -246,7 +246,7 @@ namespace LD31
                     }
                     break;
                 }
-                result.Add(new FireParticle(new Vector2(pos.X - i * 32, pos.Y)));
+                result.Add(new FireParticle(new Vector2(pos.X - i * BLOCK_SIZE, pos.Y)));
             }
             for (i = 1; i < Bomb.Radius; i++)
             {
@@ -256,7 +256,7 @@ namespace LD31
                     if (blocks[current.X, current.Y].canBeDestroyed)
                     {
                         blocks[current.X, current.Y].Reset();
-                        result.Add(new FireParticle(new Vector2(pos.X, pos.Y - i * 32)));
+                        result.Add(new FireParticle(new Vector2(pos.X, pos.Y - i * BLOCK_SIZE)));
                     }
                     else
                     {
@@ -264,7 +264,7 @@ namespace LD31
                     }
                     break;
                 }
-                result.Add(new FireParticle(new Vector2(pos.X, pos.Y - i * 32)));
+                result.Add(new FireParticle(new Vector2(pos.X, pos.Y - i * BLOCK_SIZE)));
             }
             // The centre tile always burns.
             result.Add(new FireParticle(pos));
@@ -279,8 +279,8 @@ namespace LD31
                         Vector2 firePos = result[j].GetPos();
                         // Overlap test for 32 px boxes, so touching a fire tile by part of the
                         // sprite counts.
-                        if (agentPos.X + 32.0f > firePos.X && agentPos.X < firePos.X + 32.0f
-                            && agentPos.Y + 32.0f > firePos.Y && agentPos.Y < firePos.Y + 32.0f)
+                        if (agentPos.X + BLOCK_SIZE > firePos.X && agentPos.X < firePos.X + BLOCK_SIZE
+                            && agentPos.Y + BLOCK_SIZE > firePos.Y && agentPos.Y < firePos.Y + BLOCK_SIZE)
                         {
                             // break limits damage to one hit per agent per explosion, however many
                             // fire tiles overlap it.

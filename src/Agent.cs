@@ -46,7 +46,7 @@ namespace LD31
             set
             {
                 dir = value;
-                IsWalking = dir.X == 0 && dir.Y == 0 ? false : true;
+                IsWalking = dir.X != 0 || dir.Y != 0;
 
                 if(IsWalking && dir.X != 0)
                 {

@@ -61,7 +61,7 @@ namespace LD31
         /// </summary>
         public static void PlayRandom(string name)
         {
-            Play(name, (float)ran.Next(-20, 21) / 100.0f);
+            Play(name, ran.Next(-20, 21) / 100.0f);
         }
         
         public static void Play(string name, float pitch = 0.0f)

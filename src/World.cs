@@ -460,14 +460,10 @@ namespace LD31
                                 while (!CanWalkHere(tm));
                                 agents[i].MoveTo(tm);
 
-                                Dimension2D dir = new Dimension2D(0, 0);
+                                procs[i].justBombed = true;
                                 // Stored away from tm, so the wander path heads back the way it
                                 // came.
-                                dir.X = currPos.X - tm.X;
-                                dir.Y = currPos.Y - tm.Y;
-
-                                procs[i].justBombed = true;
-                                procs[i].dir = dir;
+                                procs[i].dir = new Dimension2D(currPos.X - tm.X, currPos.Y - tm.Y);
                             }
                         }
                     }
@@ -571,7 +567,7 @@ namespace LD31
                                 {
                                     // Speed goes up in steps of 50 until above 450, so the highest
                                     // is 500.
-                                    if (agents[i].speed <= 3 * 150.0f)
+                                    if (agents[i].speed <= 450.0f)
                                     {
                                         agents[i].speed += 50.0f;
                                         if (i == 0)

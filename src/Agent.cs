@@ -191,8 +191,8 @@ namespace LD31
                         // position.
                         float newPosX = pos.X + movement.X + (dir.X > 0 ? World.BLOCK_SIZE : 0);
                         Vector2 testPos = new Vector2(newPosX, pos.Y);
-                        Dimension2D currPos = World.ConvertToWorld(testPos);
-                        if (world.CanWalkHere(currPos))
+                        Dimension2D testTile = World.ConvertToWorld(testPos);
+                        if (world.CanWalkHere(testTile))
                         {
                             // When at most 5 px off the row the agent snaps into it, so narrow
                             // gaps can be entered without exact alignment.
@@ -217,15 +217,15 @@ namespace LD31
                             Dimension2D myPos = World.ConvertToWorld(pos);
                             // Blocked: align to the agent's own column, or to the column just
                             // before the blocking tile.
-                            pos.X = myPos.X == currPos.X ? myPos.X * World.BLOCK_SIZE : (currPos.X + (dir.X < 0 ? 1 : -1)) * World.BLOCK_SIZE;
+                            pos.X = myPos.X == testTile.X ? myPos.X * World.BLOCK_SIZE : (testTile.X + (dir.X < 0 ? 1 : -1)) * World.BLOCK_SIZE;
                         }
                     }
                     if (dir.Y != 0)
                     {
                         float newPosY = pos.Y + movement.Y + (dir.Y > 0 ? World.BLOCK_SIZE : 0);
                         Vector2 testPos = new Vector2(pos.X, newPosY);
-                        Dimension2D currPos = World.ConvertToWorld(testPos);
-                        if (world.CanWalkHere(currPos))
+                        Dimension2D testTile = World.ConvertToWorld(testPos);
+                        if (world.CanWalkHere(testTile))
                         {
                             // Same alignment rule as horizontal movement, with the axes swapped.
                             int mod = (int)pos.X % World.BLOCK_SIZE;
@@ -245,7 +245,7 @@ namespace LD31
                         else
                         {
                             Dimension2D myPos = World.ConvertToWorld(pos);
-                            pos.Y = myPos.Y == currPos.Y ? myPos.Y * World.BLOCK_SIZE : (currPos.Y + (dir.Y < 0 ? 1 : -1)) * World.BLOCK_SIZE;
+                            pos.Y = myPos.Y == testTile.Y ? myPos.Y * World.BLOCK_SIZE : (testTile.Y + (dir.Y < 0 ? 1 : -1)) * World.BLOCK_SIZE;
                         }
                     }
                 }
@@ -272,25 +272,24 @@ namespace LD31
             if (bombsPlaced < maxBombs)
             {
                 Dimension2D currPos = World.ConvertToWorld(pos);
-                // Not a right neighbour: both coordinates are one more, giving the next candidate
-                // tile on each axis.
-                Dimension2D right = new Dimension2D(currPos.X + 1, currPos.Y + 1);
+                // Both coordinates are one more, giving the next candidate tile on each axis.
+                Dimension2D next = new Dimension2D(currPos.X + 1, currPos.Y + 1);
                 Dimension2D resultPos = new Dimension2D(0, 0);
-                if (difference(currPos.X * World.BLOCK_SIZE, pos.X) < difference(right.X * World.BLOCK_SIZE, pos.X))
+                if (difference(currPos.X * World.BLOCK_SIZE, pos.X) < difference(next.X * World.BLOCK_SIZE, pos.X))
                 {
                     resultPos.X = currPos.X;
                 }
                 else
                 {
-                    resultPos.X = right.X;
+                    resultPos.X = next.X;
                 }
-                if (difference(currPos.Y * World.BLOCK_SIZE, pos.Y) < difference(right.Y * World.BLOCK_SIZE, pos.Y))
+                if (difference(currPos.Y * World.BLOCK_SIZE, pos.Y) < difference(next.Y * World.BLOCK_SIZE, pos.Y))
                 {
                     resultPos.Y = currPos.Y;
                 }
                 else
                 {
-                    resultPos.Y = right.Y;
+                    resultPos.Y = next.Y;
                 }
 
                 world.Set(resultPos, new Bomb(new Vector2(resultPos.X * World.BLOCK_SIZE, resultPos.Y * World.BLOCK_SIZE), index));

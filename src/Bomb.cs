@@ -10,7 +10,7 @@ namespace LD31
         /// </summary>
         public static byte Radius = 2;
         public static float Damage = 10.0f;
-        private byte agent;
+        private byte owner;
 
         public static void IncreaseRadius()
         {
@@ -23,14 +23,14 @@ namespace LD31
         
         public byte GetOwnerIndex()
         {
-            return agent;
+            return owner;
         }
 
         /// <summary>
         /// Id 4 marks bombs; bombs are indestructible unless reset when they go off.
         /// </summary>
-        public Bomb(Vector2 pos, byte a) : base(4, pos) {
-            agent = a;
+        public Bomb(Vector2 pos, byte ownerIndex) : base(4, pos) {
+            owner = ownerIndex;
         }
     }
 }

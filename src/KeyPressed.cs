@@ -2,7 +2,7 @@ namespace LD31
 {
     class KeyPressed
     {
-        private bool d = false;
+        private bool held = false;
 
         /// <summary>
         /// Edge detector: true only on the first call where down is true, until a call with down
@@ -10,14 +10,14 @@ namespace LD31
         /// </summary>
         public bool Pressed(bool down)
         {
-            if (!d && down)
+            if (!held && down)
             {
-                d = true;
+                held = true;
                 return true;
             }
             if (!down)
             {
-                d = false;
+                held = false;
             }
             return false;
         }

@@ -37,10 +37,10 @@ namespace LD31
             }
         }
 
-        public void Set(string txt, float tim = 3100.0f, byte textWidth = 21)
+        public void Set(string txt, float duration = 3100.0f, byte textWidth = 21)
         {
             text = txt;
-            targetTime = tim;
+            targetTime = duration;
             time = 0.0f;
             // Centres on x 384, guessing 21 px per character rather than measuring the font.
             pos = new Vector2(384 - text.Length * textWidth / 2, 284);

@@ -12,8 +12,8 @@ namespace LD31
         private class Aiproc
         {
             public bool bombAction = false;
-            public bool justBombed = false;
-            public byte prefer = 0;
+            public bool wandering = false;
+            public byte wanderSteps = 0;
             public Dimension2D dir;
             public Dimension2D bombplaceTile;
             public Dimension2D startingTile;
@@ -268,7 +268,7 @@ namespace LD31
             }
             // The centre tile always burns.
             result.Add(new FireParticle(pos));
-            bool result_ = false;
+            bool playerDied = false;
             for (i = 0; i < agents.Length; i++)
             {
                 if (agents[i] != null)
@@ -293,7 +293,7 @@ namespace LD31
                                 if (i == 0)
                                 {
                                     // Only the player's death returns true, ending the game.
-                                    result_ = true;
+                                    playerDied = true;
                                     textManager.Set("You lost!");
                                     agents[0] = null;
                                     break;
@@ -302,19 +302,19 @@ namespace LD31
                                 {
                                     agents[i] = null;
                                     // The player wins when still alive and every opponent is null.
-                                    bool us = agents[0] != null;
-                                    if (us)
+                                    bool playerWon = agents[0] != null;
+                                    if (playerWon)
                                     {
                                         for (byte f = 1; f < agents.Length; f++)
                                         {
                                             if (agents[f] != null)
                                             {
-                                                us = false;
+                                                playerWon = false;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (us)
+                                    if (playerWon)
                                     {
                                         textManager.Set("You won!");
                                         break;
@@ -331,7 +331,7 @@ namespace LD31
                 }
             }
             fires.AddRange(result);
-            return result_;
+            return playerDied;
         }
 
         /// <summary>
@@ -369,16 +369,16 @@ namespace LD31
                                     agents[i].addWalkTime = 1600.0f;
                                     procs[i].coverTile = null;
                                     procs[i].bombAction = false;
-                                    procs[i].justBombed = true;
-                                    procs[i].prefer = 3;
+                                    procs[i].wandering = true;
+                                    procs[i].wanderSteps = 3;
                                 }
                             }
                         }
                         else
                         {
-                            if (procs[i].justBombed)
+                            if (procs[i].wandering)
                             {
-                                bool yes = false;
+                                bool moved = false;
                                 // Two tries to continue in the current direction, changing one
                                 // axis at random after a failure.
                                 for (byte j = 0; j < 2; j++)
@@ -386,12 +386,12 @@ namespace LD31
                                     Dimension2D next = new Dimension2D(currPos.X + procs[i].dir.X, currPos.Y + procs[i].dir.Y);
                                     if (CanWalkHere(next))
                                     {
-                                        if (procs[i].prefer > 0)
+                                        if (procs[i].wanderSteps > 0)
                                         {
-                                            procs[i].prefer--;
+                                            procs[i].wanderSteps--;
                                         }
                                         agents[i].MoveTo(next);
-                                        yes = true;
+                                        moved = true;
                                         break;
                                     }
                                     else
@@ -406,19 +406,19 @@ namespace LD31
                                         }
                                     }
                                 }
-                                if (!yes)
+                                if (!moved)
                                 {
-                                    procs[i].prefer = 0;
-                                    procs[i].justBombed = false;
+                                    procs[i].wanderSteps = 0;
+                                    procs[i].wandering = false;
                                     procs[i].dir = null;
                                 }
                             }
                         }
                         if(!procs[i].bombAction)
                         {
-                            Dimension2D[] blocks = GetSurroundingBlocks(currPos);
+                            Dimension2D[] neighbours = GetSurroundingBlocks(currPos);
                             bool moveSomewhere = false;
-                            if (procs[i].prefer == 0)
+                            if (procs[i].wanderSteps == 0)
                             {
                                 byte c = 0;
                                 do
@@ -426,19 +426,19 @@ namespace LD31
                                     // Needs two walkable tiles next to each other in clockwise
                                     // order: one to bomb from, the next to hide on. It gives up
                                     // after 8 random tries.
-                                    byte index = (byte)ran.Next(0, blocks.Length);
-                                    int nextIndex = index + 1 == blocks.Length ? 0 : index + 1;
-                                    if (CanWalkHere(blocks[index]) && CanWalkHere(blocks[nextIndex]))
+                                    byte index = (byte)ran.Next(0, neighbours.Length);
+                                    int nextIndex = index + 1 == neighbours.Length ? 0 : index + 1;
+                                    if (CanWalkHere(neighbours[index]) && CanWalkHere(neighbours[nextIndex]))
                                     {
-                                        if (this.blocks[blocks[nextIndex].X, blocks[nextIndex].Y].id == 3) //3 is item
+                                        if (blocks[neighbours[nextIndex].X, neighbours[nextIndex].Y].id == 3) //3 is item
                                         {
-                                            agents[i].MoveTo(blocks[nextIndex]);
+                                            agents[i].MoveTo(neighbours[nextIndex]);
                                         }
                                         else
                                         {
                                             procs[i].startingTile = currPos;
-                                            procs[i].coverTile = blocks[nextIndex];
-                                            procs[i].bombplaceTile = blocks[index];
+                                            procs[i].coverTile = neighbours[nextIndex];
+                                            procs[i].bombplaceTile = neighbours[index];
                                             procs[i].bombAction = true;
                                             agents[i].MoveTo(procs[i].bombplaceTile);
                                         }
@@ -451,19 +451,19 @@ namespace LD31
                             }
                             if (!moveSomewhere)
                             {
-                                Dimension2D tm;
+                                Dimension2D step;
                                 do
                                 {
                                     // Loops forever if all four neighbours are blocked.
-                                    tm = blocks[ran.Next(0, blocks.Length)]; //Random movement
+                                    step = neighbours[ran.Next(0, neighbours.Length)]; //Random movement
                                 }
-                                while (!CanWalkHere(tm));
-                                agents[i].MoveTo(tm);
+                                while (!CanWalkHere(step));
+                                agents[i].MoveTo(step);
 
-                                procs[i].justBombed = true;
-                                // Stored away from tm, so the wander path heads back the way it
+                                procs[i].wandering = true;
+                                // Stored away from step, so the wander path heads back the way it
                                 // came.
-                                procs[i].dir = new Dimension2D(currPos.X - tm.X, currPos.Y - tm.Y);
+                                procs[i].dir = new Dimension2D(currPos.X - step.X, currPos.Y - step.Y);
                             }
                         }
                     }
